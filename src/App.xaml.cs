@@ -1,4 +1,6 @@
+using Windows.ApplicationModel.Activation;
 using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 
@@ -8,6 +10,33 @@ namespace DalbeTo
     /// These are the two modes offered as Performance and Resolution items, with translated labels.
     /// </summary>
     public enum VideoMode { FAVOR_PERFORMANCE, FAVOR_RESOLUTION };
+
+    sealed partial class App : Application
+    {
+        public App()
+        {
+            this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// MainPage reads Frame.CurrentSourcePageType, so it is shown in a Frame that fills the
+        /// window.
+        /// </summary>
+        protected override void OnLaunched(LaunchActivatedEventArgs e)
+        {
+            Frame rootFrame = Window.Current.Content as Frame;
+            if (rootFrame == null)
+            {
+                rootFrame = new Frame();
+                Window.Current.Content = rootFrame;
+            }
+            if (rootFrame.Content == null)
+            {
+                rootFrame.Navigate(typeof(MainPage), e.Arguments);
+            }
+            Window.Current.Activate();
+        }
+    }
 
     public static class Program
     {

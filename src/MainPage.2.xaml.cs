@@ -180,8 +180,8 @@ namespace DalbeTo
                 _framerate = value;
 
 
-                // IsFramerateChange is always true in this class, since the only assignment sets
-                // it back to true after the check.
+                // FetchAndSetResolutions clears IsFramerateChange for its own assignment; it is set
+                // back to true after the check, so any other change restarts the preview.
                 if (IsFramerateChange)
                     ChangeViewMode();
                 OnPropertyChanged();
@@ -211,6 +211,30 @@ namespace DalbeTo
             Framerates = new ObservableCollection<Framerate>();
         }
         private List<VideoEncodingProperties> encodingProperties;
+
+        /// <summary>
+        /// Reads the device's NV12 preview formats and selects the default resolution and
+        /// framerate where offered, else the first; called before the preview starts.
+        /// </summary>
+        public void FetchAndSetResolutions(MediaCapture mediaCapture)
+        {
+            encodingProperties = GetSupportedVideoEncodingProperties(mediaCapture);
+            Resolutions.Clear();
+            foreach (var resolution in GetSupportedResolutions(encodingProperties))
+            {
+                Resolutions.Add(resolution);
+            }
+            _resolution = Resolutions.Contains(RESOLUTION_DEFAULT) ? RESOLUTION_DEFAULT : Resolutions.FirstOrDefault();
+            Framerates.Clear();
+            foreach (var framerate in GetSupportedFramerates(encodingProperties, _resolution))
+            {
+                Framerates.Add(framerate);
+            }
+            // The preview isn't running yet, so this assignment must not restart it.
+            IsFramerateChange = false;
+            Framerate = Framerates.Contains(FRAMERATE_DEFAULT) ? FRAMERATE_DEFAULT : Framerates.FirstOrDefault();
+            OnPropertyChanged("Resolution");
+        }
 
         /// <summary>
         /// 可用的解析度列表

@@ -24,6 +24,7 @@ using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Media.Imaging;
+using DalbeTo.Common;
 
 namespace DalbeTo
 {
@@ -251,6 +252,7 @@ namespace DalbeTo
             displayRequest = new DisplayRequest();
             displayRequest.RequestActive();
             Application.Current.EnteredBackground += Current_EnteredBackground;
+            RegisterEventHandlers();
             RequestExecutionSession();
             deviceProfileHelper = new DeviceProfileHelper();
             setupDeviceWatcher();
@@ -706,6 +708,16 @@ namespace DalbeTo
 
         private async Task CleanupCameraAsync()
         {
+            if (captureManager != null)
+            {
+                if (captureManager.CameraStreamState == Windows.Media.Devices.CameraStreamState.Streaming)
+                {
+                    await captureManager.StopPreviewAsync();
+                }
+                capturePreview.Source = null;
+                captureManager.Dispose();
+                captureManager = null;
+            }
         }
         private async Task InitAndPreview()
         {
@@ -738,6 +750,11 @@ namespace DalbeTo
         }
         void RegisterEventHandlers()
         {
+            Application.Current.Suspending += App_Suspending;
+            Application.Current.Resuming += App_Resuming;
+            Application.Current.LeavingBackground += Current_LeavingBackground;
+            Window.Current.Activated += Current_Activated;
+            _systemMediaControls.PropertyChanged += SystemMediaControls_PropertyChanged;
         }
 
         private void capturePreview_PointerMoved(object sender, PointerRoutedEventArgs e)

@@ -79,6 +79,21 @@ namespace DalbeTo
 
         public ObservableCollection<Windows.Devices.Enumeration.DeviceInformation> Videos { get; set; } = new ObservableCollection<Windows.Devices.Enumeration.DeviceInformation>();
 
+        /// <summary>
+        /// Refills Videos and keeps the selected device while it is still listed, else selects the
+        /// adapter, else the first device.
+        /// </summary>
+        public async Task InitVideo()
+        {
+            List<DeviceInformation> devices = await DeviceProfileHelper.GetVideoProfileSupportedDevicesAsync();
+            var oldSelected = SelectedVideo;
+            Videos.Clear();
+            devices.ForEach(device => Videos.Add(device));
+            SelectedVideo = devices.Find(device => oldSelected != null && device.Id == oldSelected.Id)
+                ?? devices.Find(device => DeviceProfileHelper.isCorrectVideoDevice(device.Id))
+                ?? devices.FirstOrDefault();
+        }
+
         DeviceWatcher microphoneDeviceWatcher;
         public void setupDeviceWatcher()
         {
