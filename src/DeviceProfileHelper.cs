@@ -86,8 +86,8 @@ namespace DalbeTo
         public static async Task<String> GetAudioProfileSupportedDeviceIdAsync()
         {
             DeviceInformationCollection deviceInformationCollection = await DeviceInformation.FindAllAsync(DeviceClass.AudioCapture);
-            // First() throws when there are no audio capture devices.
-            string deviceId = deviceInformationCollection?.First().Id;
+            // Null when there are no audio capture devices.
+            string deviceId = deviceInformationCollection?.FirstOrDefault()?.Id;
             return deviceId;
         }
 
@@ -95,9 +95,8 @@ namespace DalbeTo
         {
            string AqsFilter = DeviceInformation.GetAqsFilterFromDeviceClass(DeviceClass.VideoCapture);
             var devices = await DeviceInformation.FindAllAsync( AqsFilter);
-            // Returns null when no video capture device is present, which isDeviceConnected relies
-            // on.
-            return  devices?.FirstOrDefault();
+            // Returns null when the adapter is not present, which isDeviceConnected relies on.
+            return  devices?.FirstOrDefault(device => isCorrectVideoDevice(device.Id));
         }
 
 
@@ -113,7 +112,7 @@ namespace DalbeTo
                     return device;
                 }
         
-            return devices?.First();
+            return devices?.FirstOrDefault();
         }
 
 
@@ -134,7 +133,7 @@ namespace DalbeTo
         public static async Task<bool> isDeviceConnected()
         {
             var deviceInfo = await  getVideoDevice();
-            // Any video capture device counts, not only the adapter.
+            // Only the adapter counts, not any other video capture device.
             return ( deviceInfo != null);
         }
     }

@@ -274,9 +274,8 @@ namespace DalbeTo
             {
                 if (x.Width == resolution.Width && x.Height == resolution.Height)
                 {
-                    // Only the numerator is kept, so 30000/1001 is recorded as 30000, and rates
-                    // with different denominators but the same numerator merge.
-                    acc.Add(new Framerate(x.FrameRate.Numerator));
+                    // The rate is in whole frames per second, so 30000/1001 is recorded as 29.
+                    acc.Add(new Framerate(x.FrameRate.Numerator / x.FrameRate.Denominator));
                 }
                 return acc;
             });
@@ -303,7 +302,7 @@ namespace DalbeTo
             // Find returns the first match in device order, or null.
             return encodings.Find(x => x.Width == resolution.Width && 
             x.Height == resolution.Height    
-            && x.FrameRate.Numerator == framerate.Rate
+            && x.FrameRate.Numerator / x.FrameRate.Denominator == framerate.Rate
            );
         }
         public event PropertyChangedEventHandler PropertyChanged;

@@ -108,6 +108,7 @@ namespace DalbeTo
         private bool _canSelectMicrophone = true;
         private DeviceProfileHelper deviceProfileHelper = new DeviceProfileHelper();
         private readonly SystemMediaTransportControls _systemMediaControls = SystemMediaTransportControls.GetForCurrentView();
+        private ExtendedExecutionSession session;
 
         public bool isAdvancedMode
         {
@@ -312,11 +313,11 @@ namespace DalbeTo
         }
         private async void RequestExecutionSession()
         {
-            var session = new ExtendedExecutionSession();
+            session = new ExtendedExecutionSession();
             session.Reason = ExtendedExecutionReason.Unspecified;
             var result = await session.RequestExtensionAsync();
-            // A refused extension is disposed straight away; an allowed one is kept only through
-            // the local variable.
+            // A refused extension is disposed straight away; an allowed one is kept in the session
+            // field so it is not collected.
             if (result != ExtendedExecutionResult.Allowed)
             {
                 session.Dispose();
@@ -389,8 +390,8 @@ namespace DalbeTo
         {
             _ = Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.High, async () =>
             {
-                // Connection state is checked again after a removal, because another capture
-                // device may still be attached.
+                // Connection state is checked again after a removal, because the removed device
+                // may not be the adapter.
                 isDeviceConnected = await DeviceProfileHelper.isDeviceConnected();
                 if (isDeviceConnected)
                 {
@@ -472,8 +473,6 @@ namespace DalbeTo
             // switch devices.
             if (captureManager == null)
             {
-                captureManager = new MediaCapture();
-
                 var setting = RecordVideoHelper.SelectedVideo;
                 var videoDeviceID = setting.Id;
                 var audioDeviceId = await DeviceProfileHelper.GetAudioProfileSupportedDeviceIdAsync();
@@ -486,7 +485,19 @@ namespace DalbeTo
                     StreamingCaptureMode = Windows.Media.Capture.StreamingCaptureMode.AudioAndVideo,
                 };
 
-                await captureManager.InitializeAsync(captureInitSettings);
+                // A capture that fails to initialize is disposed and not kept, so the next setup
+                // tries again.
+                captureManager = new MediaCapture();
+                try
+                {
+                    await captureManager.InitializeAsync(captureInitSettings);
+                }
+                catch
+                {
+                    captureManager.Dispose();
+                    captureManager = null;
+                    throw;
+                }
                 // The config file is created before event handlers are attached and before the
                 // page is marked initialized.
                 await CheckVideoConfig(captureManager);
@@ -649,6 +660,8 @@ namespace DalbeTo
                 //Create an AudioGraph with settings
                 AudioGraphSettings settings = new AudioGraphSettings(AudioRenderCategory.Media);
                 CreateAudioGraphResult result = await AudioGraph.CreateAsync(settings);
+                if (result.Status != AudioGraphCreationStatus.Success)
+                    throw new Exception("Audio graph not created: " + result.Status);
                 _audioGraph = result.Graph;
 
                 //Create an Device Ouput node
@@ -660,6 +673,14 @@ namespace DalbeTo
 
                 CreateAudioDeviceInputNodeResult audioDeviceInputNode = await _audioGraph.CreateDeviceInputNodeAsync(MediaCategory.Media, null, deviceInputId);
                 AudioDeviceInputNode inputNode = audioDeviceInputNode.DeviceInputNode;
+                // A graph whose nodes were not created is released, so the next setup builds a
+                // new one.
+                if (outputResult.Status != AudioDeviceNodeCreationStatus.Success || audioDeviceInputNode.Status != AudioDeviceNodeCreationStatus.Success)
+                {
+                    _audioGraph.Dispose();
+                    _audioGraph = null;
+                    throw new Exception("Audio device node not created: " + outputResult.Status + ", " + audioDeviceInputNode.Status);
+                }
 
                 //Connect input to output
                 inputNode.AddOutgoingConnection(_audioDeviceOutputNode);
@@ -774,12 +795,13 @@ namespace DalbeTo
                 menuVisibleTimer = null;
             }
             // A one-shot timer: due after 2000 ms, with an infinite period so it never repeats.
-            menuVisibleTimer = new Timer(new TimerCallback((obj) => {
+            Timer timer = null;
+            menuVisibleTimer = timer = new Timer(new TimerCallback((obj) => {
                 // This runs on a timer thread; the setter marshals the notification to the UI
-                // thread.
+                // thread. Only this timer is disposed: the field belongs to the UI thread, which
+                // may have cleared or replaced it meanwhile.
                 isMenuVisible = false;
-                menuVisibleTimer.Dispose();
-                menuVisibleTimer = null;
+                timer.Dispose();
 
             }), null, 2000, Timeout.Infinite);
         }

@@ -184,7 +184,7 @@ namespace DalbeTo
                 _SelectedMicrophone = value;
                 if (oldVal != _SelectedMicrophone)
                 {
-                    CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.High,()=> {
+                    CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.High,async ()=> {
                         MainPropertyChanged.Invoke("SelectedMicrophone");
                         MainPropertyChanged.Invoke("RecordVideoHelper");
 
@@ -193,7 +193,14 @@ namespace DalbeTo
                         // with the same Id, only the property-change notifications are raised.
                         if((oldVal != null && _SelectedMicrophone != null && oldVal.Id != _SelectedMicrophone.Id) || oldVal == null || _SelectedMicrophone == null)
                         {
-                            ChangeMicrophone();
+                            try
+                            {
+                                await ChangeMicrophone();
+                            }
+                            catch (Exception e)
+                            {
+                                Debug.WriteLine(e);
+                            }
                         }
 
                     }
@@ -209,8 +216,10 @@ namespace DalbeTo
             // device is not opened twice.
             if (captureManagerMicrophone != null)
                 captureManagerMicrophone.Dispose();
+            captureManagerMicrophone = null;
 
-            // With no selected microphone, no new capture is created.
+            // With no selected microphone, no new capture is created. A capture that fails to
+            // initialize is disposed and not kept, so recording goes on without the microphone.
             if (SelectedMicrophone != null)
             {
                 captureManagerMicrophone = new MediaCapture();
@@ -220,7 +229,16 @@ namespace DalbeTo
                     AudioDeviceId = SelectedMicrophone.Id,
                     StreamingCaptureMode = StreamingCaptureMode.Audio
                 };
-                await captureManagerMicrophone.InitializeAsync(settings);
+                try
+                {
+                    await captureManagerMicrophone.InitializeAsync(settings);
+                }
+                catch
+                {
+                    captureManagerMicrophone.Dispose();
+                    captureManagerMicrophone = null;
+                    throw;
+                }
             }
         }
 
@@ -258,6 +276,7 @@ namespace DalbeTo
                 this.videoFile = await myVideos.SaveFolder.CreateFileAsync(videoFileName, CreationCollisionOption.GenerateUniqueName);
                 this._mediaRecording = await captureManager.PrepareLowLagRecordToStorageFileAsync(MediaEncodingProfile.CreateMp4(VideoEncodingQuality.Auto), videoFile);
                 await this._mediaRecording.StartAsync();
+                captureManager.RecordLimitationExceeded -= this.CaptureManager_RecordLimitationExceeded;
                 captureManager.RecordLimitationExceeded += new RecordLimitationExceededEventHandler(this.CaptureManager_RecordLimitationExceeded);
                 this.isRecording = true;
             }
@@ -344,10 +363,10 @@ namespace DalbeTo
                         {
                             try
                             {
-                                var results = info.GetResults();
-                                // Success needs both a None failure reason and a Completed status.
-                                // A cancelled or faulted operation counts as unsuccessful even if
-                                // the reason is None.
+                                // GetResults throws for a cancelled or faulted render, so it is read
+                                // only once the render completed; success needs both a Completed
+                                // status and a None failure reason.
+                                var results = status == AsyncStatus.Completed ? info.GetResults() : TranscodeFailureReason.Unknown;
                                 if (results != TranscodeFailureReason.None || status != AsyncStatus.Completed)
                                 {
                                     NotifyPopup notifyPopup = new NotifyPopup("Saving was unsuccessful");
@@ -396,13 +415,14 @@ namespace DalbeTo
             // rather than trying to stop again.
             this._mediaRecording = null;
 
-            // The microphone recording is stopped after the video. Both fields are null before the
-            // merge starts.
+            // The microphone recording is stopped and finished after the video. Both fields are
+            // null before the merge starts.
             if (_mediaRecordingMicrophone!=null)
             {
                 try
                 {
                     await this._mediaRecordingMicrophone.StopAsync();
+                    await this._mediaRecordingMicrophone.FinishAsync();
                 }
                 catch (Exception e)
                 {
