@@ -38,7 +38,7 @@ namespace DalbeTo
         /// Each semaphore admits one caller at a time, so the section it guards never runs
         /// concurrently with itself.
         /// </summary>
-        private static SemaphoreSlim CaptureManager = new SemaphoreSlim(1, 1);
+        private static SemaphoreSlim CaptureManagerFailedSemaphore = new SemaphoreSlim(1, 1);
         private static SemaphoreSlim SetVedioConfigSemaphore = new SemaphoreSlim(1, 1);
         private static SemaphoreSlim CleanUpSemaphore = new SemaphoreSlim(1, 1);
         private static SemaphoreSlim semaphore = new SemaphoreSlim(1, 1);
@@ -510,10 +510,10 @@ namespace DalbeTo
         private async Task CheckVideoConfig(MediaCapture captureManager)
         {
             StorageFolder storageFolder = ApplicationData.Current.LocalFolder;
-            var p = await storageFolder.TryGetItemAsync(Constants.configFileName);
+            var fileOrFolder = await storageFolder.TryGetItemAsync(Constants.configFileName);
             // A default config file is written only when none exists; an existing file is left
             // untouched.
-            if (p == null)
+            if (fileOrFolder == null)
             {
                 StorageFile storageFile = await storageFolder.CreateFileAsync(Constants.configFileName, CreationCollisionOption.ReplaceExisting);
                 System.Diagnostics.Debug.WriteLine(storageFile.Path);
@@ -533,14 +533,14 @@ namespace DalbeTo
         }
         private async void CaptureManagerFailed(MediaCapture sender, MediaCaptureFailedEventArgs errorEventArgs)
         {
-            await CaptureManager.WaitAsync();
+            await CaptureManagerFailedSemaphore.WaitAsync();
             try
             {
                 System.Diagnostics.Debug.WriteLine("errorEventARgs" + errorEventArgs?.ToString());
             }
             finally
             {
-                CaptureManager.Release();
+                CaptureManagerFailedSemaphore.Release();
             }
         }
         private void CaptureDeviceExclusiveControlStatusChanged(MediaCapture sender, MediaCaptureDeviceExclusiveControlStatusChangedEventArgs arg)
@@ -834,10 +834,10 @@ namespace DalbeTo
             try
             {
                 StorageFolder storageFolder = ApplicationData.Current.LocalFolder;
-                StorageFile test = await storageFolder.GetFileAsync(Constants.configFileName);
+                StorageFile configFile = await storageFolder.GetFileAsync(Constants.configFileName);
 
                 var serializer = JsonSerializer.Create();
-                var configData = await test.OpenStreamForWriteAsync();
+                var configData = await configFile.OpenStreamForWriteAsync();
                 // The file is truncated first so a shorter JSON body leaves no old bytes behind.
                 configData.SetLength(0);
                 using StreamWriter writer = new StreamWriter(configData);

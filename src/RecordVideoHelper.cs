@@ -313,27 +313,27 @@ namespace DalbeTo
         {
             // The files are taken into locals and the fields cleared before any await. A second
             // call then finds both fields null and cannot merge the same pair twice.
-            var file1 = videoFile;
-            var file2 = microphoneFile;
+            var recordedVideoFile = videoFile;
+            var recordedMicrophoneFile = microphoneFile;
             videoFile = null;
             microphoneFile = null;
 
             // The merge runs only when both a video file and a microphone file were recorded in
             // this session. A video-only recording leaves microphoneFile null, and nothing is
             // rendered.
-            if (file1 != null && file2 != null)
+            if (recordedVideoFile != null && recordedMicrophoneFile != null)
             {
                 var myVideos = await StorageLibrary.GetLibraryAsync(KnownLibraryId.Videos);
 
                 var mediaComposition = new MediaComposition();
-                var videoClip = await MediaClip.CreateFromFileAsync(file1);
+                var videoClip = await MediaClip.CreateFromFileAsync(recordedVideoFile);
                 var videoFileName = "DalbeTo - " + FileHelper.GetFileTimestamp() + "_with_microphone.mp4";
                 var destinationFile = await myVideos.SaveFolder.CreateFileAsync(videoFileName, CreationCollisionOption.GenerateUniqueName);
 
                 // The microphone file is added as a background audio track over the video clip.
                 // The video keeps its own audio track as well.
                 var source1Array = ((IList<BackgroundAudioTrack>)mediaComposition.BackgroundAudioTracks);
-                var audioClip = await BackgroundAudioTrack.CreateFromFileAsync(file2);
+                var audioClip = await BackgroundAudioTrack.CreateFromFileAsync(recordedMicrophoneFile);
                 source1Array.Add(audioClip);
 
 
@@ -466,10 +466,10 @@ namespace DalbeTo
                     var oldSeleced = this.SelectedMicrophone;
                     Microphones.Clear();
 
-                    List<DeviceInformation> deviceMapping = await DeviceProfileHelper.GetMicrophonesWithoutShadowCast();
+                    List<DeviceInformation> devices = await DeviceProfileHelper.GetMicrophonesWithoutShadowCast();
 
 
-                    deviceMapping.ForEach(device =>
+                    devices.ForEach(device =>
                     {
                         Microphones.Add(device);
                     });
@@ -477,7 +477,7 @@ namespace DalbeTo
                     if (oldSeleced != null)
                     {
 
-                        var oldSelecedNew = deviceMapping.Find((device) => oldSeleced.Id == device.Id);
+                        var oldSelecedNew = devices.Find((device) => oldSeleced.Id == device.Id);
 
                         // Enumeration returns new DeviceInformation instances, so the same device
                         // arrives as a different object. Assigning it keeps the selection bound to
