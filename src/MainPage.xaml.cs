@@ -473,8 +473,7 @@ namespace DalbeTo
             // switch devices.
             if (captureManager == null)
             {
-                var setting = RecordVideoHelper.SelectedVideo;
-                var videoDeviceID = setting.Id;
+                var videoDeviceID = RecordVideoHelper.SelectedVideo.Id;
                 var audioDeviceId = await DeviceProfileHelper.GetAudioProfileSupportedDeviceIdAsync();
                 // Video and audio are captured together from the selected video device and the
                 // audio device found by the profile helper.

@@ -277,7 +277,7 @@ namespace DalbeTo
                 this._mediaRecording = await captureManager.PrepareLowLagRecordToStorageFileAsync(MediaEncodingProfile.CreateMp4(VideoEncodingQuality.Auto), videoFile);
                 await this._mediaRecording.StartAsync();
                 captureManager.RecordLimitationExceeded -= this.CaptureManager_RecordLimitationExceeded;
-                captureManager.RecordLimitationExceeded += new RecordLimitationExceededEventHandler(this.CaptureManager_RecordLimitationExceeded);
+                captureManager.RecordLimitationExceeded += this.CaptureManager_RecordLimitationExceeded;
                 this.isRecording = true;
             }
 
@@ -332,12 +332,11 @@ namespace DalbeTo
 
                 // The microphone file is added as a background audio track over the video clip.
                 // The video keeps its own audio track as well.
-                var source1Array = ((IList<BackgroundAudioTrack>)mediaComposition.BackgroundAudioTracks);
                 var audioClip = await BackgroundAudioTrack.CreateFromFileAsync(recordedMicrophoneFile);
-                source1Array.Add(audioClip);
+                mediaComposition.BackgroundAudioTracks.Add(audioClip);
 
 
-                ((IList<MediaClip>)mediaComposition.Clips).Add(videoClip);
+                mediaComposition.Clips.Add(videoClip);
 
 
                 // The render is not awaited, so this method returns while the file is still being

@@ -52,7 +52,7 @@ namespace DalbeTo
                 Vcmodel.Volume = value;
                 // Volume is kept as a whole percent and sent as a fraction, so 100 becomes 1.0 and
                 // 45 becomes 0.45.
-                ChangeVideoConfig(Convert.ToDouble(value) / 100.0, "Volume");
+                ChangeVideoConfig(value / 100.0, "Volume");
                 OnPropertyChanged();
             }
         }
@@ -71,7 +71,7 @@ namespace DalbeTo
                     // 130 becomes 2 and a stored 128 becomes 0.
                     ChangeVideoConfig(Vcmodel.Hue - 128, "hue");
                     OnPropertyChanged();
-                })); ;
+                }));
             }
         }
         public double Brightness
@@ -86,7 +86,7 @@ namespace DalbeTo
             // Brightness is sent offset by 128, like hue, so the default 110 becomes -18.
             ChangeVideoConfig(Vcmodel.Brightness - 128, "brightness");
             OnPropertyChanged();
-        })); ;
+        }));
             }
         }
         public double Contrast
@@ -285,7 +285,7 @@ namespace DalbeTo
         {
             var properties = GetVideoEncodingProperties(mediaCapture);
             var encodings = properties
-                .Where(encoding => (encoding as VideoEncodingProperties).Subtype == "NV12")
+                .Where(encoding => encoding.Subtype == "NV12")
                 .Select(x => x as VideoEncodingProperties)
                 .ToList();
             return encodings;
